@@ -11,6 +11,15 @@ namespace TopApps.Controls
         public delegate void ClickHandler(object sender, EventArgs e);
         public event ClickHandler Click;
 
+        /// <summary>
+        /// A tap shows the Selected look and raises Click; Reset returns it to Normal.
+        /// </summary>
+        private void borderButton_MouseLeftButtonUp(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        {
+            System.Windows.VisualStateManager.GoToState(this, "Selected", true);
+            if (Click != null) Click(this, e);
+        }
+
         #endregion Events and Event Handlers
 
         #region Properties

@@ -23,7 +23,7 @@ namespace TopApps.Data
         #region Constants
 
         const string savedStateFilename = "cache.xml";
-        const string staticStateUri = "OfflineData\\Datafeed.xml";
+        const string staticStateUri = "OfflineData/Datafeed.xml";
         const string popularAppsTag = "LATEST";
         const string recommendedAppsTag = "RECOMMENDED";
 

@@ -109,7 +109,7 @@ namespace PhoneHost
                     case "scroll": Find<ScrollViewer>(words[1]).ScrollToVerticalOffset(double.Parse(words[2], CultureInfo.InvariantCulture)); break;
                     case "rotate": Rotate(); break;
                     case "back": if (!Back()) return false; break;
-                    case "deactivate": PhoneApplicationService.Current.RaiseDeactivatedAndActivated(); break;
+                    case "deactivate": PhoneApplicationFrame.Instance.Deactivate(); break;
                     case "wait": Wait(double.Parse(words[1], CultureInfo.InvariantCulture)); break;
                     case "quit": Quit(); return false;
                     default: Console.WriteLine("error: unknown command " + words[0]); break;

@@ -8,6 +8,7 @@ using System.Windows.Controls;
 using System.Windows.Navigation;
 using System.Xml.Linq;
 using Microsoft.Phone.Controls;
+using Microsoft.Phone.Shell;
 
 namespace System.Windows.Navigation
 {
@@ -201,6 +202,7 @@ namespace Microsoft.Phone.Controls
             if (old != null)
             {
                 old.NavigatedFrom(args);
+                Unload(old);
                 if (forward)
                     backStack.Push(new KeyValuePair<Uri, Page>(current, old));
             }
@@ -212,6 +214,33 @@ namespace Microsoft.Phone.Controls
                 Navigated(this, args);
             RaiseLoaded(page);
             Navigations++;
+        }
+
+        /// <summary>
+        /// The app goes to the background and comes back: the page is left and returned to
+        /// around Deactivated and Activated, as on the phone.
+        /// </summary>
+        internal void Deactivate()
+        {
+            var page = (Page)Content;
+            var args = new NavigationEventArgs(current, page);
+            page.NavigatedFrom(args);
+            Unload(page);
+            PhoneApplicationService.Current.RaiseDeactivatedAndActivated();
+            page.NavigatedTo(args);
+            Navigations++;
+        }
+
+        /// <summary>
+        /// A page that is left loses its layout: its scroll viewers are at the top when it is
+        /// shown again.
+        /// </summary>
+        private static void Unload(FrameworkElement element)
+        {
+            if (element is ScrollViewer)
+                ((ScrollViewer)element).ScrollToVerticalOffset(0);
+            foreach (var child in element.LogicalChildren)
+                Unload(child);
         }
 
         private static void RaiseLoaded(FrameworkElement element)
