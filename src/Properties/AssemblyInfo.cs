@@ -1,4 +1,5 @@
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 
 // General information about the TopApps assembly.
@@ -12,3 +13,5 @@ using System.Runtime.InteropServices;
 // catalogue feed.
 [assembly: AssemblyVersion("1.0.0.0")]
 [assembly: AssemblyFileVersion("1.0.0.0")]
+
+[assembly: InternalsVisibleTo("TopApps.Tests")]
