@@ -174,7 +174,7 @@ namespace TopApps.Tests
         }
 
         [Fact]
-        public void AboutRefreshLoadsAgain()
+        public void AboutRefreshLoadsAgainWithTheSessionCookies()
         {
             using (var web = new Web())
             {
@@ -185,12 +185,15 @@ namespace TopApps.Tests
                 phone.Run("tap buttonRefresh");
                 Device.Loaded(phone);
 
-                Assert.Equal(2, System.Array.FindAll(web.Requests, r => r.Contains("/go/")).Length);
+                string[] loads = System.Array.FindAll(web.Requests, r => r.Contains("/go/"));
+                Assert.Equal(2, loads.Length);
+                Assert.Contains("cookies: WNWSESSION=", loads[1]);
+                Assert.Contains("; WNWPORTAL=de ", loads[1]);
             }
         }
 
         [Fact]
-        public void RotationSwapsTheBackgroundAndTheMainPageKeepsItsScrollPosition()
+        public void RotationSwapsTheBackgroundAndTheMainPageKeepsItsScrollPositionUntilANewLaunch()
         {
             var phone = LocalMode();
             Assert.Contains("gridDataLayer background 480x800", phone.Show());
@@ -202,6 +205,11 @@ namespace TopApps.Tests
             phone.Run("tap buttonSettings");
             phone.Run("back");
             Assert.Contains("scrollViewerData offset 120", phone.Show());
+
+            phone.Run("scroll scrollViewerData 60");
+            phone.Run("tap buttonSettings");
+            phone = Device.Restart(phone);
+            Assert.Contains("scrollViewerData offset 0", phone.Show());
         }
     }
 }
