@@ -115,7 +115,7 @@ namespace PhoneHost
                     default: Console.WriteLine("error: unknown command " + words[0]); break;
                 }
             }
-            catch (ArgumentException e)
+            catch (Exception e) when (e is ArgumentException || e is FormatException)
             {
                 Console.WriteLine("error: " + e.Message);
             }
