@@ -11,7 +11,7 @@ using System.Threading.Tasks;
 
 namespace CatalogServer
 {
-    public sealed class Server : IDisposable
+    public sealed class Server
     {
         private const string SessionCookie = "WNWSESSION";
         private const string CataloguePath = "/wnw4p2/v1.0/portals/";
@@ -45,11 +45,6 @@ namespace CatalogServer
         public void Stop()
         {
             listener.Stop();
-        }
-
-        public void Dispose()
-        {
-            Stop();
         }
 
         private async Task Accept()

@@ -27,8 +27,6 @@ namespace PhoneHost
         {
         }
 
-        public Application App { get; private set; }
-
         public PhoneApplicationPage Page
         {
             get { return (PhoneApplicationPage)PhoneApplicationFrame.Instance.Content; }
@@ -45,7 +43,7 @@ namespace PhoneHost
             Deployment.Start();
             var phone = new Phone();
             Type app = Assembly.Load("TopApps").GetTypes().First(t => typeof(Application).IsAssignableFrom(t));
-            phone.App = (Application)Activator.CreateInstance(app);
+            Activator.CreateInstance(app);
             PhoneApplicationService.Current.RaiseLaunching();
             string manifest = Path.Combine(folder, "Properties", "WMAppManifest.xml");
             string start = File.Exists(manifest)

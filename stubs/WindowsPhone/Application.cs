@@ -36,9 +36,9 @@ namespace System.Windows
         /// Raises UnhandledException; an exception that no handler marks handled ends the app, as
         /// on the phone.
         /// </summary>
-        internal bool ReportUnhandled(Exception exception)
+        internal bool ReportUnhandled()
         {
-            var args = new ApplicationUnhandledExceptionEventArgs(exception);
+            var args = new ApplicationUnhandledExceptionEventArgs();
             if (UnhandledException != null)
                 UnhandledException(this, args);
             return args.Handled;
@@ -66,13 +66,13 @@ namespace System.Windows
             string file = Path.Combine(Path.GetDirectoryName(assembly.Location), path);
             if (!File.Exists(file))
                 return null;
-            return new StreamResourceInfo(new MemoryStream(File.ReadAllBytes(file)), null);
+            return new StreamResourceInfo(new MemoryStream(File.ReadAllBytes(file)));
         }
 
         private static Assembly Locate(Uri uri, out string path)
         {
             path = uri.OriginalString.Replace('\\', '/');
-            Assembly assembly = Current != null ? Current.GetType().Assembly : Assembly.GetEntryAssembly();
+            Assembly assembly = Current.GetType().Assembly;
             int component = path.IndexOf(";component/", StringComparison.Ordinal);
             if (component > 0)
             {
@@ -113,14 +113,12 @@ namespace System.Windows.Resources
 {
     public class StreamResourceInfo
     {
-        public StreamResourceInfo(Stream stream, string contentType)
+        internal StreamResourceInfo(Stream stream)
         {
             Stream = stream;
-            ContentType = contentType;
         }
 
         public Stream Stream { get; private set; }
-        public string ContentType { get; private set; }
     }
 }
 
@@ -153,9 +151,9 @@ namespace System.Windows.Threading
                 {
                     action();
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
-                    if (Application.Current == null || !Application.Current.ReportUnhandled(e))
+                    if (Application.Current == null || !Application.Current.ReportUnhandled())
                         throw;
                 }
             }

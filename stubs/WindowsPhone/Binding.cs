@@ -8,7 +8,7 @@ using System.Windows.Markup;
 
 namespace System.Windows.Data
 {
-    public enum BindingMode { OneWay, OneTime, TwoWay }
+    public enum BindingMode { OneWay, TwoWay }
 
     public interface IValueConverter
     {
@@ -18,10 +18,6 @@ namespace System.Windows.Data
 
     public class Binding
     {
-        public Binding()
-        {
-        }
-
         public Binding(string path)
         {
             Path = path;

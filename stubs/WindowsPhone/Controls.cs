@@ -10,8 +10,6 @@ using System.Windows.Media;
 
 namespace System.Windows.Controls
 {
-    public enum Orientation { Vertical, Horizontal }
-
     public class Control : FrameworkElement
     {
     }
@@ -295,14 +293,6 @@ namespace System.Windows.Controls
 
     public class SelectionChangedEventArgs : RoutedEventArgs
     {
-        public SelectionChangedEventArgs(IList removedItems, IList addedItems)
-        {
-            RemovedItems = removedItems;
-            AddedItems = addedItems;
-        }
-
-        public IList AddedItems { get; private set; }
-        public IList RemovedItems { get; private set; }
     }
 
     public delegate void SelectionChangedEventHandler(object sender, SelectionChangedEventArgs e);
@@ -364,7 +354,7 @@ namespace System.Windows.Controls
             }
             else if (dp == SelectedIndexProperty && SelectionChanged != null)
             {
-                SelectionChanged(this, new SelectionChangedEventArgs(new List<object>(), new List<object> { SelectedItem }));
+                SelectionChanged(this, new SelectionChangedEventArgs());
             }
             base.OnValueChanged(dp, oldValue, newValue);
         }
@@ -401,7 +391,7 @@ namespace System.Windows.Controls
 
         private void Realize(int index, object item)
         {
-            var container = ItemTemplate != null ? (FrameworkElement)ItemTemplate.LoadContent() : new TextBlock { Text = item.ToString() };
+            var container = (FrameworkElement)ItemTemplate.LoadContent();
             items.Insert(index, item);
             containers.Insert(index, container);
             Adopt(this, null, container);

@@ -27,15 +27,11 @@ namespace System.Windows
 
     public class DependencyPropertyChangedEventArgs : EventArgs
     {
-        internal DependencyPropertyChangedEventArgs(DependencyProperty property, object oldValue, object newValue)
+        internal DependencyPropertyChangedEventArgs(object newValue)
         {
-            Property = property;
-            OldValue = oldValue;
             NewValue = newValue;
         }
 
-        public DependencyProperty Property { get; private set; }
-        public object OldValue { get; private set; }
         public object NewValue { get; private set; }
     }
 
@@ -115,7 +111,7 @@ namespace System.Windows
             if (Equals(old, value))
                 return;
             if (dp.Metadata != null && dp.Metadata.Callback != null)
-                dp.Metadata.Callback(this, new DependencyPropertyChangedEventArgs(dp, old, value));
+                dp.Metadata.Callback(this, new DependencyPropertyChangedEventArgs(value));
             OnValueChanged(dp, old, value);
             BindingExpression binding;
             if (!fromBinding && Bindings.TryGetValue(dp, out binding))

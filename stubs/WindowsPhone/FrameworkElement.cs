@@ -210,12 +210,6 @@ namespace System.Windows
 
     public class ApplicationUnhandledExceptionEventArgs : EventArgs
     {
-        internal ApplicationUnhandledExceptionEventArgs(Exception exception)
-        {
-            ExceptionObject = exception;
-        }
-
-        public Exception ExceptionObject { get; private set; }
         public bool Handled { get; set; }
     }
 }

@@ -15,7 +15,6 @@ namespace System.Windows.Media
 
     public class SolidColorBrush : Brush
     {
-        internal string Color;
     }
 
     public class ImageBrush : Brush
@@ -145,13 +144,10 @@ namespace System.Windows
             States = new List<VisualState>();
         }
 
-        public string Name { get; set; }
         public List<VisualState> States { get; private set; }
-        public VisualState CurrentState { get; private set; }
 
         internal void Apply(VisualState state, FrameworkElement scope)
         {
-            CurrentState = state;
             if (state.Storyboard == null)
                 return;
             foreach (var animation in state.Storyboard.Children)

@@ -14,28 +14,12 @@ namespace System.Windows.Navigation
 {
     public class NavigationEventArgs : EventArgs
     {
-        internal NavigationEventArgs(Uri uri, object content)
-        {
-            Uri = uri;
-            Content = content;
-        }
-
-        public Uri Uri { get; private set; }
-        public object Content { get; private set; }
     }
 
     public delegate void NavigatedEventHandler(object sender, NavigationEventArgs e);
 
     public class NavigationFailedEventArgs : EventArgs
     {
-        internal NavigationFailedEventArgs(Uri uri, Exception exception)
-        {
-            Uri = uri;
-            Exception = exception;
-        }
-
-        public Uri Uri { get; private set; }
-        public Exception Exception { get; private set; }
         public bool Handled { get; set; }
     }
 
@@ -92,12 +76,6 @@ namespace Microsoft.Phone.Controls
 
     public class OrientationChangedEventArgs : EventArgs
     {
-        public OrientationChangedEventArgs(PageOrientation orientation)
-        {
-            Orientation = orientation;
-        }
-
-        public PageOrientation Orientation { get; private set; }
     }
 
     public class PhoneApplicationPage : Page
@@ -120,7 +98,7 @@ namespace Microsoft.Phone.Controls
         {
             Orientation = orientation;
             if (OrientationChanged != null)
-                OrientationChanged(this, new OrientationChangedEventArgs(orientation));
+                OrientationChanged(this, new OrientationChangedEventArgs());
         }
     }
 
@@ -162,9 +140,9 @@ namespace Microsoft.Phone.Controls
                 {
                     page = CreatePage(source);
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
-                    var failed = new NavigationFailedEventArgs(source, e);
+                    var failed = new NavigationFailedEventArgs();
                     if (NavigationFailed != null)
                         NavigationFailed(this, failed);
                     if (!failed.Handled)
@@ -197,7 +175,7 @@ namespace Microsoft.Phone.Controls
 
         private void Show(Uri source, Page page, bool forward)
         {
-            var args = new NavigationEventArgs(source, page);
+            var args = new NavigationEventArgs();
             var old = Content as Page;
             if (old != null)
             {
@@ -223,7 +201,7 @@ namespace Microsoft.Phone.Controls
         internal void Deactivate()
         {
             var page = (Page)Content;
-            var args = new NavigationEventArgs(current, page);
+            var args = new NavigationEventArgs();
             page.NavigatedFrom(args);
             Unload(page);
             PhoneApplicationService.Current.RaiseDeactivatedAndActivated();
@@ -311,7 +289,7 @@ namespace Microsoft.Phone.Shell
 
 namespace Microsoft.Phone.Tasks
 {
-    public enum MarketplaceContentType { Applications, Music }
+    public enum MarketplaceContentType { Applications }
 
     /// <summary>
     /// The launchers print what the phone would open on the host's output.

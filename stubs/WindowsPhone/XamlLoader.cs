@@ -32,8 +32,8 @@ namespace System.Windows.Markup
         {
             { "PhoneFontFamilyNormal", "Segoe WP" },
             { "PhoneFontSizeNormal", 20.0 },
-            { "PhoneForegroundBrush", new SolidColorBrush { Color = "White" } },
-            { "PhoneChromeBrush", new SolidColorBrush { Color = "#FF1F1F1F" } }
+            { "PhoneForegroundBrush", new SolidColorBrush() },
+            { "PhoneChromeBrush", new SolidColorBrush() }
         };
 
         private class Context
@@ -264,7 +264,7 @@ namespace System.Windows.Markup
 
         /// <summary>
         /// Markup text and bound values to the property's type: enums, numbers, bools, Uri,
-        /// brushes by color name, and any value to text.
+        /// brushes, and any value to text.
         /// </summary>
         internal static object ConvertValue(object value, Type type)
         {
@@ -283,7 +283,7 @@ namespace System.Windows.Markup
             if (text != null && type == typeof(Uri))
                 return new Uri(text, UriKind.RelativeOrAbsolute);
             if (text != null && type == typeof(Brush))
-                return new SolidColorBrush { Color = text };
+                return new SolidColorBrush();
             return Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
         }
     }

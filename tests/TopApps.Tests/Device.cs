@@ -125,7 +125,7 @@ namespace TopApps.Tests
             return apps.Select(a => a.AppName).ToArray();
         }
 
-        public static int FreePort()
+        private static int FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();

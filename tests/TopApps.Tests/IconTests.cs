@@ -34,6 +34,7 @@ namespace TopApps.Tests
             {
                 var phone = Device.New();
                 phone.Run("tap buttonStart");
+                Device.IconsStored(phone);
                 phone.Wait(10, () => phone.Show().Contains("image 48x48"));
 
                 Assert.Single(phone.Show().Split('\n'), l => l.Contains("Image imageIcon image 48x48"));
