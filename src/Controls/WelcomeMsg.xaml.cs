@@ -75,9 +75,9 @@ namespace TopApps.Controls
             );
         /// <summary>
         /// Starts false to match the XAML, where the update text and buttons are collapsed and the
-        /// Start button is shown, so an initial false needs no state change.
+        /// Start button is shown, so an initial false needs no state change. Each control keeps its own.
         /// </summary>
-        private static bool _offerUpdate = false;
+        private bool _offerUpdate = false;
 
         public WelcomeMsg()
         {
@@ -183,14 +183,14 @@ namespace TopApps.Controls
         private static void OfferUpdatePropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             // Applies a visual state only when the value differs from the last one applied.
-            if (_offerUpdate == (bool)e.NewValue)
+            if ((d as WelcomeMsg)._offerUpdate == (bool)e.NewValue)
             {
                 return;
             }
 
-            _offerUpdate = (bool)e.NewValue;
+            (d as WelcomeMsg)._offerUpdate = (bool)e.NewValue;
 
-            if (_offerUpdate)
+            if ((d as WelcomeMsg)._offerUpdate)
             {
                 (d as WelcomeMsg).ShowUpdate();
             }

@@ -199,7 +199,7 @@ namespace TopApps.Data
                     return true;
                 }
             }
-            catch (Exception) { }
+            catch (Exception) { loadInProgress = LoadOperation.None; }
 
             return false;
         }
@@ -259,12 +259,13 @@ namespace TopApps.Data
                         catch (Exception) { }
 
                         // Settings are touched only on the UI thread, and LastSaveDate drives
-                        // RefreshNeeded.
-                        Deployment.Current.Dispatcher.BeginInvoke(() =>
-                        {
-                            App.Settings.LastSaveDate = DateTime.Now;
-                        }
-                        );
+                        // RefreshNeeded, so it moves only when the feed was written.
+                        if (HasUnsavedData == false)
+                            Deployment.Current.Dispatcher.BeginInvoke(() =>
+                            {
+                                App.Settings.LastSaveDate = DateTime.Now;
+                            }
+                            );
                     }
                 }
             }
@@ -498,12 +499,12 @@ namespace TopApps.Data
             IEnumerable<string> tags = null;
             try
             {
-                tags = from catalogue in xmlDoc.Descendants("catalogue-category")
+                tags = (from catalogue in xmlDoc.Descendants("catalogue-category")
                        from def in catalogue.Descendants("widget-definition")
                        where def.Element("title").Value == AppResources.AppName
                        from tag in def.Descendants("static-extension")
                        where tag.Element("name").Value == "tags"
-                       select tag.Element("value").Value;
+                       select tag.Element("value").Value).ToList();
             }
             catch { } // Any errors, ignore
 

@@ -49,9 +49,8 @@ namespace TopApps.Data
                     IsolatedStorageFileStream file = store.OpenFile(backdoorFileName, FileMode.Open);
                     StreamReader reader = new StreamReader(file);
 
-                    // Taken as is, without trimming, so any line break in the file becomes part of
-                    // IMSI.
-                    imsi = reader.ReadToEnd();
+                    // Trimmed, so a line break at the end of the file is not part of IMSI.
+                    imsi = reader.ReadToEnd().Trim();
 
                     reader.Dispose();
                     file.Dispose();

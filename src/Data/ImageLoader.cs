@@ -178,8 +178,8 @@ namespace TopApps.Data
 
                 if (resource != null)
                 {
-                    var store = IsolatedStorageFile.GetUserStoreForApplication();
-                    var stream = store.OpenFile(fileName, FileMode.Create);
+                    using var store = IsolatedStorageFile.GetUserStoreForApplication();
+                    using var stream = store.OpenFile(fileName, FileMode.Create);
                     int size = 0;
                     do
                     {
@@ -225,8 +225,8 @@ namespace TopApps.Data
                     try
                     {
                         //  Load local image.
-                        var appstore = IsolatedStorageFile.GetUserStoreForApplication();
-                        var ireader = appstore.OpenFile(System.IO.Path.GetFileName(selectedApp.IconPublicUrl), FileMode.Open);
+                        using var appstore = IsolatedStorageFile.GetUserStoreForApplication();
+                        using var ireader = appstore.OpenFile(System.IO.Path.GetFileName(selectedApp.IconPublicUrl), FileMode.Open);
 
                         image = new BitmapImage();
                         image.SetSource(ireader);
@@ -324,6 +324,7 @@ namespace TopApps.Data
                 {
                     LoadFailed(selectedApp, null);
                 }
+                return;
             }
 
             wc.OpenReadCompleted += new OpenReadCompletedEventHandler(client_OpenReadCompleted);
@@ -357,11 +358,11 @@ namespace TopApps.Data
                 byte[] data = new byte[bufferLength];
                 var proxy = (WebClient)sender;
 
+                // Reading Result throws when the download failed, and the catch then raises
+                // LoadFailed before any cache file is created.
+                var reader = e.Result;
                 var store = IsolatedStorageFile.GetUserStoreForApplication();
                 var stream = store.OpenFile(System.IO.Path.GetFileName(selectedApp.IconPublicUrl), FileMode.Create);
-                // Reading Result throws when the download failed, and the catch then raises
-                // LoadFailed.
-                var reader = e.Result;
 
                 int size = 0;
                 do

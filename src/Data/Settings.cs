@@ -193,6 +193,7 @@ namespace TopApps.Data {
 			if (enforce || HasUnsavedData) {
 				try {
 					ApplicationSettings.Save();
+					HasUnsavedData = false;
 					return true;
 				} catch { }
 			}        

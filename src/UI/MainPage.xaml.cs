@@ -19,8 +19,8 @@ namespace TopApps.UI
         private enum DataViewState
         {
             /// <summary>
-            /// SetDataViewState never produces this value. It only seeds the static previousState,
-            /// so the first call in the process always applies a layout.
+            /// SetDataViewState never produces this value. It only seeds previousState, so the first
+            /// call on each page always applies a layout.
             /// </summary>
             Unknown,
             FirstDownload,
@@ -34,7 +34,7 @@ namespace TopApps.UI
 
         // Persistent state of the data view to help smooth out transitions
         // and recognize apps that allow they themselves to reload periodically
-        private static DataViewState previousState = DataViewState.Unknown;
+        private DataViewState previousState = DataViewState.Unknown;
 
         // A placeholder for the welcome message for first-time launches
         private WelcomeMsg welcomeMsg;
@@ -181,9 +181,7 @@ namespace TopApps.UI
             if (previousState == viewState)
             {
                 // Whole states are compared, not single flags, so repeated DataChanged events with
-                // the same outcome change nothing. Because previousState is static, a newly built
-                // page whose state equals the stored one also returns here and keeps its XAML
-                // default visibilities.
+                // the same outcome change nothing.
                 return;
             }
 

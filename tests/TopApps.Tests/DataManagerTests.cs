@@ -64,6 +64,27 @@ namespace TopApps.Tests
         }
 
         [Fact]
+        public void EntryWithoutTitleIsLeftOutAndTheLoadEnds()
+        {
+            using (var web = new Web(data =>
+            {
+                string feed = Path.Combine(data, "feeds", "de.xml");
+                File.WriteAllText(feed, File.ReadAllText(feed).Replace("<title>Rezeptkiste</title>", ""));
+            }))
+            {
+                var phone = Device.New();
+                Device.Loaded(phone);
+
+                phone.Run("tap listBoxButtonAbout");
+                phone.Run("tap buttonRefresh");
+                Device.Loaded(phone);
+
+                Assert.Equal(new[] { "Wolkenblick", "Parkplatz Finder" }, Device.Names(App.ViewModel.PopularApps));
+                Assert.Equal(2, web.Requests.Count(r => r.Contains("/go/")));
+            }
+        }
+
+        [Fact]
         public void LoadFromWebChecksItsArgumentsBeforeStarting()
         {
             Device.Loaded(Device.New());

@@ -34,11 +34,29 @@ namespace TopApps.Tests
             {
                 var phone = Device.New();
                 phone.Run("tap buttonStart");
-                Device.IconsStored(phone);
-                phone.Wait(10, () => phone.Show().Contains("image 48x48"));
+                phone.Wait(10, () => phone.Show().Split('\n').Count(l => l.Contains("Image imageIcon image")) == 6);
 
                 Assert.Single(phone.Show().Split('\n'), l => l.Contains("Image imageIcon image 48x48"));
                 Assert.True(Device.Stored("de_wolkenblick.png"));
+                Assert.False(Device.Stored("de_rezeptkiste.png"));
+            }
+        }
+
+        [Fact]
+        public void UnreadableStoredIconIsDownloadedAgain()
+        {
+            using (var web = new Web())
+            {
+                var phone = Device.New();
+                Device.IconsStored(phone);
+                phone.Run("tap buttonSkip");
+                Device.Store("de_wolkenblick.png", "not an image");
+
+                phone = Device.Restart(phone);
+                phone.Wait(10, () => phone.Show().Split('\n').Count(l => l.Contains("Image imageIcon image")) == 6);
+
+                Assert.Equal(7, web.Requests.Count(r => r.Contains("/icons/")));
+                Assert.Equal(6, phone.Show().Split('\n').Count(l => l.Contains("Image imageIcon image 62x62")));
             }
         }
 

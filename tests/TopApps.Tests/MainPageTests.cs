@@ -1,3 +1,4 @@
+using System;
 using PhoneHost;
 using Xunit;
 
@@ -137,6 +138,23 @@ namespace TopApps.Tests
 
                 Assert.Contains("launch: marketplace details baa7be6c", Device.Output.ToString());
                 Assert.DoesNotContain("updateMsg", phone.Show());
+            }
+        }
+
+        [Fact]
+        public void MainPageOpenedAgainShowsTheListsAndTheUpdateOffer()
+        {
+            using (var web = new Web())
+            {
+                var phone = Device.New();
+                Device.Loaded(phone);
+
+                ((App)System.Windows.Application.Current).RootFrame.Navigate(new Uri("/UI/MainPage.xaml", UriKind.Relative));
+                phone.Settle();
+
+                string shown = phone.Show();
+                Assert.Contains("TextBlock \"Wolkenblick\"", shown);
+                Assert.Contains("Button buttonUpdate", shown);
             }
         }
 

@@ -110,6 +110,21 @@ namespace TopApps.Tests
         }
 
         [Fact]
+        public void UnreadableCacheGivesWayToAWebLoad()
+        {
+            Device.New().Quit();
+            Device.Store("cache.xml", "not a feed");
+            using (var web = new Web())
+            {
+                var phone = Device.Boot();
+                Device.Loaded(phone);
+
+                Assert.Equal(3, App.ViewModel.PopularApps.Count);
+                Assert.Contains("TextBlock \"Wolkenblick\"", phone.Show());
+            }
+        }
+
+        [Fact]
         public void DeactivationSavesTheFeed()
         {
             using (var web = new Web())
