@@ -356,7 +356,6 @@ namespace TopApps.Data
             try
             {
                 byte[] data = new byte[bufferLength];
-                var proxy = (WebClient)sender;
 
                 // Reading Result throws when the download failed, and the catch then raises
                 // LoadFailed before any cache file is created.

@@ -293,11 +293,9 @@ namespace TopApps.Data
                 else
                 {
                     // It's within the length limit so go ahead and update this value
-                    string valueToUse = value;
-
-                    if (_iconPublicUrl != valueToUse)
+                    if (_iconPublicUrl != value)
                     {
-                        _iconPublicUrl = valueToUse;
+                        _iconPublicUrl = value;
                         NotifyPropertyChanged("IconPublicUrl");
                     }
                 }
@@ -327,11 +325,9 @@ namespace TopApps.Data
                 else
                 {
                     // It's within the length limit so go ahead and update this value
-                    string valueToUse = value;
-
-                    if (_iconLocalUrl != valueToUse)
+                    if (_iconLocalUrl != value)
                     {
-                        _iconLocalUrl = valueToUse;
+                        _iconLocalUrl = value;
                         NotifyPropertyChanged("IconLocalUrl");
                     }
                 }
