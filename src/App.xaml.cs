@@ -153,12 +153,12 @@ namespace TopApps
             InitializePhoneApplication();
 
             //Locale
-            string _L = GetLanguage();
+            string _language = GetLanguage();
             // This runs before the settings handler is attached at the end of setup, so changing
             // the language here does not reach the localization manager.
-            if (_L != Settings.Language)
+            if (_language != Settings.Language)
             {
-                Settings.Language = _L;
+                Settings.Language = _language;
             }
 
             //sim
@@ -511,7 +511,7 @@ namespace TopApps
         /// </summary>
         private string GetLocation()
         {
-            string _L = "NoSupportSIM";
+            string _location = "NoSupportSIM";
             string _mcc;
 
             try
@@ -524,10 +524,10 @@ namespace TopApps
                 switch (_mcc)
                 {
                     case "262":
-                        _L = "DE";
+                        _location = "DE";
                         break;
                     case "232":
-                        _L = "AT";
+                        _location = "AT";
                         break;
                 }
             }
@@ -535,7 +535,7 @@ namespace TopApps
             {
             }
 
-            return _L;
+            return _location;
         }
 
         private static void DataManager_LoadStarted(object sender, EventArgs e)

@@ -68,18 +68,18 @@ namespace TopApps.Data
 
         private string GetIMSIFromSIM()
         {
-            string IMSI = "";
+            string imsi = "";
 
             try
             {
                 SIMFacade moSimFacade = new SIMFacade();
-                IMSI = moSimFacade.GetIMSI();
+                imsi = moSimFacade.GetIMSI();
             }
             catch (Exception)
             {
             }
 
-            return IMSI;
+            return imsi;
         }
 
         /// <summary>

@@ -121,7 +121,7 @@ namespace TopApps.Localization
                 return;
             }
 
-            string culture;
+            string locationName;
 
             // Desired Location > First Configured Location
             Location matchedLocation = null;
@@ -140,7 +140,7 @@ namespace TopApps.Localization
                 matchedLocation = Locations[0];
             }
 
-            culture = matchedLocation.Name;
+            locationName = matchedLocation.Name;
 
             ResourceFile matchedResourceFile = null;
 
@@ -148,7 +148,7 @@ namespace TopApps.Localization
             {
                 // The file's own Location must also equal the location name, or the file never
                 // matches and the first file is used.
-                if (resourceFile.Location == culture && resourceFile.Language == DesiredLanguage)
+                if (resourceFile.Location == locationName && resourceFile.Language == DesiredLanguage)
                 {
                     matchedResourceFile = resourceFile;
                     break;
